@@ -153,7 +153,7 @@ namespace Ultima
             // Offsets by one pixel so the outline surrounds the swatch instead of covering its
             // top-left edge.
             m_SelBox.SetBounds(x - 1, y - 1, 11, 6);
-            // Adds one to the computed index, so the top-left box (index -1) selects entry 0.
+            // GetHueIndex gives one less than the swatch's index, so adding one selects it.
             m_SelHue = Hues.List[this.GetHueIndex() + 1];
             label.Text = m_SelHue.Name;
 
@@ -169,7 +169,7 @@ namespace Ultima
         /// <summary>
         /// Computes the current hue index based from the x and y locations of the selection box.
         /// </summary>
-        /// <returns>Index of hue, or -1 if the selection box is at the top left corner.</returns>
+        /// <returns>One less than the index of the hue under the box: -1 at the top left corner.</returns>
         private int GetHueIndex()
         {
             if (m_SelBox.Bounds.Y <= 0 && m_SelBox.Bounds.X <= 0)
@@ -177,7 +177,7 @@ namespace Ultima
 
             // Rows per column; must match the wrap in LoadHues for the index to line up.
             int wheight = pbHues.Height / 5;
-            return ((m_SelBox.Bounds.X + 10) / 10 * wheight) + (m_SelBox.Bounds.Y / 5);
+            return ((m_SelBox.Bounds.X + 10) / 10 * wheight) + ((m_SelBox.Bounds.Y - 4) / 5);
         }
 
         private void DrawPreview()

@@ -152,15 +152,17 @@ namespace Ultima
 
             MultiComponentList mcl = Multis.Load(0);
             
-            // Reads the stream again each pass; the loop ends once its position reaches its length
-            // after a load.
-            for (System.IO.Stream s = Multis.FileIndex.Stream; s.Length > s.Position; s = Multis.FileIndex.Stream)
+            // Reads the stream again each pass; the loop ends once the multi just listed has read
+            // the stream to its end.
+            for (System.IO.Stream s = Multis.FileIndex.Stream; ; s = Multis.FileIndex.Stream)
             {
                 // Multis without tiles are skipped, but the index still advances so list text
                 // equals the multi ID.
                 if (mcl.Tiles.GetLength(0) > 0)
                     MultiList.Items.AddRange(new object[] { string.Format("{0}", i) });
 
+                if (s.Length <= s.Position)
+                    break;
                 i++;
                 mcl = Multis.Load(i);
             }
