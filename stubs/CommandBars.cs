@@ -43,7 +43,12 @@ namespace Reflector.UserInterface
 		{
 			view.Text = m_Text;
 			view.Enabled = m_Enabled;
-			view.Available = m_Visible;
+			if (view.Available != m_Visible)
+			{
+				view.Available = m_Visible;
+				if (view.Owner != null)
+					view.Owner.PerformLayout();
+			}
 		}
 
 		internal virtual ToolStripItem CreateView(bool inMenu)
@@ -224,7 +229,7 @@ namespace Reflector.UserInterface
 			m_Bars.Add(bar);
 			bar.Fill();
 			m_Manager.Controls.Add(bar.m_Strip);
-			bar.m_Strip.SendToBack();
+			bar.m_Strip.BringToFront();
 			bar.m_Strip.SizeChanged += delegate { m_Manager.FitHeight(); };
 			m_Manager.FitHeight();
 		}

@@ -35,7 +35,7 @@ namespace Ultima
 		private CommandBarManager commandBarManager = new CommandBarManager();
 
 		private CommandBar menuBar = new CommandBar(CommandBarStyle.Menu);
-		private CommandBar toolBar = new CommandBar(CommandBarStyle.Toolbar);
+		private CommandBar toolBar = new CommandBar(CommandBarStyle.ToolBar);
 
 		private CommandBarMenu fileMenu;
 		public CommandBarMenu designMenu;
@@ -912,6 +912,7 @@ namespace Ultima
 			ConfigForm.ServerPrefix = m_ServerPrefix;
 			ConfigForm.Autosave = m_Autosave;
 			ConfigForm.TileSetColor = ((ToolBox)m_ToolBox).TileSetColor;
+			ConfigForm.ToolBoxDock = DockStyleToInt(m_ToolBox.Dock);
 			
 			DialogResult result = ConfigForm.ShowDialog();
 			if(result == DialogResult.OK)
@@ -952,13 +953,14 @@ namespace Ultima
 		{
 			if (File.Exists(@"config.cfg") == true)
 			{
-				// Only the first three fields are read back. The dock value written last is left
-				// unread, and a truncated file throws here.
+				// The fields are read back in the order WriteConfig writes them, the dock index
+				// last. A truncated file throws here.
 				using (BinaryReader bin = new BinaryReader(File.Open(@"config.cfg", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read)))
 				{
 					m_ServerPrefix = bin.ReadString();
 					m_Autosave = bin.ReadInt32();
 					((ToolBox)m_ToolBox).TileSetColor	= Color.FromArgb(bin.ReadInt32());
+					((ToolBox)m_ToolBox).Dock			= IntToDockStyle(bin.ReadInt32());
 				}
 					
 			}

@@ -762,6 +762,9 @@ namespace Ultima
 				}
 
 				UDZLevel.Enabled = true;
+				// The piece's Z is kept first: narrowing the range below can clamp Value, which
+				// fires UDZLevelValueChanged and writes the clamped Z to the selected pieces.
+				int z = pc.Z;
 				// Maximum is set before Minimum and Value, so the Z range runs from this level's
 				// height up to the next level's. LevelZ must therefore hold an entry for Level +
 				// 1.
@@ -769,7 +772,7 @@ namespace Ultima
 				UDZLevel.Minimum = m_Design.LevelZ[ m_Designer.Level ];
 				// Setting Value fires UDZLevelValueChanged, which writes this same Z back to every
 				// selected piece and marks the design modified, even when nothing changed.
-				UDZLevel.Value = pc.Z;
+				UDZLevel.Value = z;
 			}
 			else
 			{

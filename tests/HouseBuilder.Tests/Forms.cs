@@ -1,6 +1,9 @@
+using System;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Ultima.Tests
 {
@@ -12,6 +15,26 @@ namespace Ultima.Tests
 		public static T Get<T>(object form, string field) { return (T)form.GetType().GetField(field, Any).GetValue(form); }
 
 		public static object Call(object form, string method, params object[] args) { return form.GetType().GetMethod(method, Any).Invoke(form, args); }
+
+		/// <summary>Answers the next dialog of type T, as a user would, once it shows.</summary>
+		public static void Answer<T>(Action<T> answer) where T : Form
+		{
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+				{
+					if (f is T && f.Visible)
+					{
+						timer.Stop();
+						answer((T)f);
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
 	}
 
 	public class DialogTests
