@@ -117,6 +117,7 @@ namespace Ultima
 				keys[i] = ((long)(sorted[i].X + sorted[i].Y) << 40) + ((long)(sorted[i].Z + 1000) << 20) + i;
 			Array.Sort(keys, sorted);
 
+			ArrayList marks = new ArrayList();
 			foreach (HouseComponent c in sorted)
 			{
 				Bitmap art = GetArt(c);
@@ -124,12 +125,15 @@ namespace Ultima
 					continue;
 				Rectangle box = GetBox(c.X, c.Y, c.Z, art);
 				g.DrawImage(art, box);
-				if (view && c.Selected)
-					g.DrawRectangle(Pens.Red, box.X, box.Y, box.Width - 1, box.Height - 1);
+				if (c.Selected)
+					marks.Add(new Rectangle(box.X, box.Y, box.Width - 1, box.Height - 1));
 			}
 
 			if (!view)
 				return;
+
+			foreach (Rectangle mark in marks)
+				g.DrawRectangle(Pens.Red, mark);
 
 			if (DrawVirtualFloor)
 			{

@@ -96,6 +96,9 @@ namespace Ultima
             // HuePickerForm
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 14);
+            // Not scaled to the font: the palette bitmap is drawn at the picture box's first size
+            // and mouse positions must fall on it.
+            this.AutoScale = false;
             this.ClientSize = new System.Drawing.Size(466, 360);
             this.ControlBox = false;
             this.Controls.Add(this.label);

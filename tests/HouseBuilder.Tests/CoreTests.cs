@@ -179,6 +179,13 @@ namespace Ultima.Tests
 			Assert.Equal("Design saved to " + path, Status("sbpFileName"));
 			Assert.Equal("", Status("sbpModified"));
 			Assert.False(Forms.Get<CommandBar>(core, "toolBar").Items[2].IsEnabled);
+
+			// Autosave saves the designs that have a file and are modified.
+			designer.m_Design.Components[0][0][1].Add(new HouseComponent(0x0006, 0, 0, 7));
+			designer.m_Design.isModified = true;
+			Forms.Call(core, "TIAutoSaveElapsed", null, null);
+			Assert.False(designer.m_Design.isModified);
+			Assert.Equal(10, new HouseDesign(path).CountTiles);
 		}
 
 		[Fact]
