@@ -174,27 +174,28 @@ namespace Ultima
 				bin.Write(Bans);
 
 				bin.Write(CountTiles);
-				foreach (HouseComponent c in AllComponents())
+				for (int l = 0; l < Levels - 1; l++)
 				{
-					bin.Write(GetLevelOf(c));
-					bin.Write(c.Index);
-					bin.Write(c.X);
-					bin.Write(c.Y);
-					bin.Write(c.Z);
-					bin.Write(c.Hue);
-					bin.Write(c.Hued);
+					for (int x = 0; x < UserWidth; x++)
+					{
+						for (int y = 0; y < UserHeight; y++)
+						{
+							foreach (HouseComponent c in Components[x][y][l])
+							{
+								bin.Write(l);
+								bin.Write(c.Index);
+								bin.Write(c.X);
+								bin.Write(c.Y);
+								bin.Write(c.Z);
+								bin.Write(c.Hue);
+								bin.Write(c.Hued);
+							}
+						}
+					}
 				}
 			}
 			FilePath = path;
 			isModified = false;
-		}
-
-		private int GetLevelOf(HouseComponent c)
-		{
-			for (int l = 0; l < Levels - 1; l++)
-				if (Components[c.X][c.Y][l].Contains(c))
-					return l;
-			return 0;
 		}
 
 		/// <summary>
