@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Ultima
 {
-	/// <summary>Help > About: the program's name and the version text Core gives it.</summary>
+	/// <summary>Help > About: the version text Core gives it.</summary>
 	public class AboutBox : Form
 	{
 		private Label m_Version = new Label();
@@ -22,18 +22,13 @@ namespace Ultima
 			MaximizeBox = MinimizeBox = false;
 			ShowInTaskbar = false;
 			StartPosition = FormStartPosition.CenterParent;
-			ClientSize = new Size(280, 110);
+			ClientSize = new Size(280, 80);
 
-			Label title = new Label();
-			title.Text = "House Builder";
-			title.Font = new Font(Font.FontFamily, 12, FontStyle.Bold);
-			title.SetBounds(12, 12, 256, 24);
-			m_Version.SetBounds(12, 44, 256, 20);
+			m_Version.SetBounds(12, 14, 256, 20);
 			Button ok = new Button();
 			ok.Text = "OK";
 			ok.DialogResult = DialogResult.OK;
-			ok.SetBounds(193, 76, 75, 23);
-			Controls.Add(title);
+			ok.SetBounds(193, 46, 75, 23);
 			Controls.Add(m_Version);
 			Controls.Add(ok);
 			AcceptButton = ok;

@@ -289,7 +289,7 @@ using Server.Items;
 
 namespace Server.Items
 {
-	// The house design ""{1}"", written by House Builder.
+	// The house design ""{1}"".
 	public class {0} : Item
 	{
 		public const int Cost = {2};

@@ -23,12 +23,7 @@ namespace Ultima
 			ClientSize = new Size(320, 100);
 			BackColor = Color.White;
 
-			Label title = new Label();
-			title.Text = "House Builder";
-			title.Font = new Font(Font.FontFamily, 16, FontStyle.Bold);
-			title.SetBounds(16, 16, 288, 32);
-			m_Status.SetBounds(16, 64, 288, 20);
-			Controls.Add(title);
+			m_Status.SetBounds(16, 40, 288, 20);
 			Controls.Add(m_Status);
 		}
 
