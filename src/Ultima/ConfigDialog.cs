@@ -29,7 +29,7 @@ namespace Ultima
 			get { return cbAutosave.Checked ? (int)udAutosave.Value : -1; }
 			set
 			{
-				cbAutosave.Checked = value > -1;
+				cbAutosave.Checked = value > 0;
 				udAutosave.Value = Math.Max(1, value);
 			}
 		}

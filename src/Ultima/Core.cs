@@ -440,6 +440,7 @@ namespace Ultima
 				Design.Bans			   = newdesigner.Bans;
 
 			}
+			newdesigner.Dispose();
 
 		}
 
@@ -483,6 +484,7 @@ namespace Ultima
 			AboutBox Box = new AboutBox();
 			Box.VersionText = ShortVersion;
 			Box.ShowDialog();
+			Box.Dispose();
 		}
 
 		#endregion
@@ -572,6 +574,7 @@ namespace Ultima
 
 						UpdateControls();
 					}
+					multiform.Dispose();
 					break;
 				}
 				case 1:
@@ -769,6 +772,7 @@ namespace Ultima
 				((CommandBarCheckBox)(levelMenu.Items[2])).IsChecked = ActiveDesigner.Level == 2;
 				((CommandBarCheckBox)(levelMenu.Items[3])).IsChecked = ActiveDesigner.Level == 3;
 				((CommandBarCheckBox)(levelMenu.Items[4])).IsChecked = ActiveDesigner.Level == 4;
+				((CommandBarCheckBox)(levelMenu.Items[5])).IsChecked = ActiveDesigner.Level == 5;
 
 				((CommandBarCheckBox)(designMenu.Items[1])).IsChecked = ActiveDesigner.DrawVirtualFloor;
 
@@ -792,21 +796,22 @@ namespace Ultima
 				UpdateLevelMenu();
 			}
 
-			// Autosave is off when m_Autosave is -1 and on for 0 or more minutes. The block runs
-			// only when the wanted state differs from the timer's current Enabled state, so the
-			// Elapsed handler is attached once when autosave turns on and detached once when it
-			// turns off. Without this guard, every UpdateControls call would add another handler.
+			// Autosave is off when m_Autosave is -1 or 0, since System.Timers.Timer rejects an
+			// interval of 0, and on for 1 or more minutes. The interval follows the minutes when
+			// they change, and is left alone otherwise, since setting it restarts the countdown.
 			// Example: m_Autosave = 5 gives an interval of 5 * 60000 = 300000 ms.
-			if (m_Autosave > -1 != TIAutoSave.Enabled)
+			if (m_Autosave > 0 && TIAutoSave.Interval != m_Autosave * 60000)
+				TIAutoSave.Interval = m_Autosave * 60000;
+
+			// The block runs only when the wanted state differs from the timer's current Enabled
+			// state, so the Elapsed handler is attached once when autosave turns on and detached
+			// once when it turns off. Without this guard, every UpdateControls call would add
+			// another handler.
+			if (m_Autosave > 0 != TIAutoSave.Enabled)
 			{
-				// A value of 0 gives an interval of 0, which System.Timers.Timer rejects, so only
-				// values above zero give a working timer.
-				if (m_Autosave > -1)
-					TIAutoSave.Interval = m_Autosave * 60000;
+				TIAutoSave.Enabled = m_Autosave > 0;
 
-				TIAutoSave.Enabled = m_Autosave > -1;
-
-				if (m_Autosave > -1)
+				if (m_Autosave > 0)
 					TIAutoSave.Elapsed += new ElapsedEventHandler(TIAutoSaveElapsed);
 				else
 					TIAutoSave.Elapsed -= new ElapsedEventHandler(TIAutoSaveElapsed);
@@ -852,7 +857,9 @@ namespace Ultima
 		{
 			Image image = new Bitmap(16,16,System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 			Graphics g = Graphics.FromImage(image);
-			g.FillRectangle(new SolidBrush( c ), new Rectangle(0,0,16,16));
+			using (SolidBrush brush = new SolidBrush( c ))
+				g.FillRectangle(brush, new Rectangle(0,0,16,16));
+			g.Dispose();
 			(RGBBackMenu.Items.AddButton(image, name, new System.EventHandler(this.RGBColor_Click))).Tag = c;
 		}
 
@@ -883,6 +890,7 @@ namespace Ultima
 				Image image2 = new Bitmap(16,16,System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 				Graphics g = Graphics.FromImage(image2);
 				g.DrawImage(image, new Rectangle(0,0,16,16));
+				g.Dispose();
 				(tileBackGroundMenu.Items.AddButton(image2, String.Format("{0}",entry.BaseIndex), new System.EventHandler(this.miTileSetBG_Click))).Tag = entry;
 			}
 		}
@@ -917,6 +925,7 @@ namespace Ultima
 			DialogResult result = ConfigForm.ShowDialog();
 			if(result == DialogResult.OK)
 				WriteConfig(ConfigForm);
+			ConfigForm.Dispose();
 		}
 
 		private void WriteConfig(ConfigDialog cd)
@@ -1021,10 +1030,10 @@ namespace Ultima
 		{
 			if (MdiChildCount > 0)
 			{
-				// The previous text is restored when the timer fires. If a second message arrives
-				// within five seconds, the first message becomes the "old" text and is what gets
-				// restored.
-				OldStatusBarText = sbpFileName.Text;
+				// The previous text is restored when the timer fires. A second message within five
+				// seconds keeps the text from before the first one as the text to restore.
+				if (!TIStatusBar.Enabled)
+					OldStatusBarText = sbpFileName.Text;
 				sbpFileName.Text = Text;
 
 				// Detaching before attaching keeps exactly one TIStatusBarElapsed handler however

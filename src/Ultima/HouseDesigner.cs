@@ -346,17 +346,19 @@ namespace Ultima
 		/// <summary>Lets the user change the design's name and its six figures.</summary>
 		public void DesignProperties()
 		{
-			NewDesigner dialog = new NewDesigner(m_Core, m_Design);
-			if (dialog.ShowDialog() != DialogResult.OK)
-				return;
+			using (NewDesigner dialog = new NewDesigner(m_Core, m_Design))
+			{
+				if (dialog.ShowDialog() != DialogResult.OK)
+					return;
 
-			m_Design.Name = dialog.DesignName;
-			m_Design.Cost = dialog.Cost;
-			m_Design.Storage = dialog.Storage;
-			m_Design.LockDowns = dialog.LockDowns;
-			m_Design.CoOwners = dialog.CoOwners;
-			m_Design.Friends = dialog.Friends;
-			m_Design.Bans = dialog.Bans;
+				m_Design.Name = dialog.DesignName;
+				m_Design.Cost = dialog.Cost;
+				m_Design.Storage = dialog.Storage;
+				m_Design.LockDowns = dialog.LockDowns;
+				m_Design.CoOwners = dialog.CoOwners;
+				m_Design.Friends = dialog.Friends;
+				m_Design.Bans = dialog.Bans;
+			}
 			Text = m_Design.Name;
 			Modified();
 		}

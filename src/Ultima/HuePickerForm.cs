@@ -130,7 +130,8 @@ namespace Ultima
 
                 Hue h = Hues.List[i];
                 // Each swatch is 10 by 5 pixels, painted with shade 33 of the hue.
-                g.FillRectangle(new SolidBrush(h.GetColor(33)), x, y, 10, 5);
+                using (SolidBrush brush = new SolidBrush(h.GetColor(33)))
+                    g.FillRectangle(brush, x, y, 10, 5);
 
                 y += 5;
 
@@ -143,6 +144,7 @@ namespace Ultima
                 }
             }
 
+            g.Dispose();
             pbHues.Image = bmp;
             pbHues.Controls.Add(m_SelBox);
         }
@@ -195,11 +197,17 @@ namespace Ultima
 
             for (int i = 0; i <= 32; i++)
             {
-                g.FillRectangle(new SolidBrush(m_SelHue.GetColor(i)), x, 0, divide, pbSelected.Height);
+                using (SolidBrush brush = new SolidBrush(m_SelHue.GetColor(i)))
+                    g.FillRectangle(brush, x, 0, divide, pbSelected.Height);
                 x += divide;
             }
+            g.Dispose();
 
+            // The previous preview is disposed once it is replaced.
+            Image old = pbSelected.Image;
             pbSelected.Image = bmp;
+            if (old != null)
+                old.Dispose();
         }
     }
 }

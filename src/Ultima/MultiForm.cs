@@ -205,17 +205,17 @@ namespace Ultima
                 }
             }
 
-            // Heights of exactly 20, 40 or 60 and anything from 80 upward all end in the last
-            // branch, giving 5 floors.
+            // A floor starts at heights 20, 40 and 60, as a design's levels do; anything from 80
+            // upward also gives 5 floors.
             if (high == 0)
                 floors = 1;
             else if (high < 20 && high > 0)
                 floors = 2;
-            else if (high < 40 && high > 20)
+            else if (high < 40 && high >= 20)
                 floors = 3;
-            else if (high < 60 && high > 40)
+            else if (high < 60 && high >= 40)
                 floors = 4;
-            else if (high < 80 && high > 60)
+            else if (high < 80 && high >= 60)
                 floors = 5;
             else
                 floors = 5;

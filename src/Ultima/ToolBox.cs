@@ -45,6 +45,7 @@ namespace Ultima
 		public System.Windows.Forms.ToolBarButton tbbVirtualFloor;
 
 		private TileSet m_ActiveTileSet;
+		private int m_Layouts;
 		private TileSet m_Root;
 	
 		private ImageList il = new ImageList();
@@ -526,6 +527,12 @@ namespace Ultima
         /// </summary>
         public void SetTileSet(TileSet tileSet, bool palette)
         {
+            // Numbers this layout, so a layout started by the events below ends this one.
+            int layout = ++m_Layouts;
+            // The old thumbnails are disposed, which frees their windows; their images belong to
+            // the sets and stay.
+            for (int i = picTileSet.Controls.Count - 1; i >= 0; i--)
+                picTileSet.Controls[i].Dispose();
             picTileSet.Controls.Clear();
             // Scrolling is off while the picture box grows and back on at the end, so the scroll
             // range is recalculated once for the final height.
@@ -540,8 +547,11 @@ namespace Ultima
                 for (int i = 0; i < tileSet.Entries.Count; i++)
                 {
                     // Lets the UI repaint and handle input while a large set is laid out. This
-                    // means other handlers can run in the middle of the loop.
+                    // means other handlers can run in the middle of the loop; once one of them
+                    // has laid out a set again, this layout stops.
                     Application.DoEvents();
+                    if (layout != m_Layouts)
+                        break;
                     PictureBox pb = new PictureBox();
                     Bitmap b = (tileSet.Entries[i] is TileSet) ? ((TileSet)tileSet.Entries[i]).Image : ((TileSetEntry)tileSet.Entries[i]).Image;
                     pb.BackColor = Color.Transparent;
@@ -698,8 +708,12 @@ namespace Ultima
 		public void UpdateProperties()
 		{
 			// Detached while the list is rebuilt so that setting SelectedIndex below does not fire
-			// the handler, which would clear the selection and call back into this method.
+			// the handler, which would clear the selection and call back into this method. The Z
+			// and hue flag handlers are detached too, so showing the first piece's values writes
+			// nothing to the selected pieces.
 			cbSelTiles.SelectedIndexChanged -= new EventHandler(this.CbSelTilesSelectedIndexChanged);
+			UDZLevel.ValueChanged -= new EventHandler(this.UDZLevelValueChanged);
+			cbHued.SelectedIndexChanged -= new EventHandler(this.CbHuedSelectedIndexChanged);
 			ArrayList list = m_Designer.SelectedHC;
 
 			cbSelTiles.Items.Clear();
@@ -762,17 +776,12 @@ namespace Ultima
 				}
 
 				UDZLevel.Enabled = true;
-				// The piece's Z is kept first: narrowing the range below can clamp Value, which
-				// fires UDZLevelValueChanged and writes the clamped Z to the selected pieces.
-				int z = pc.Z;
 				// Maximum is set before Minimum and Value, so the Z range runs from this level's
 				// height up to the next level's. LevelZ must therefore hold an entry for Level +
 				// 1.
 				UDZLevel.Maximum = m_Design.LevelZ[ m_Designer.Level + 1];
 				UDZLevel.Minimum = m_Design.LevelZ[ m_Designer.Level ];
-				// Setting Value fires UDZLevelValueChanged, which writes this same Z back to every
-				// selected piece and marks the design modified, even when nothing changed.
-				UDZLevel.Value = z;
+				UDZLevel.Value = pc.Z;
 			}
 			else
 			{
@@ -790,9 +799,11 @@ namespace Ultima
 				UDZLevel.Enabled = false;
 
 			}
-			// Reattached only after the combo box reflects the current selection, so from here on
-			// only user picks reach the handler.
+			// Reattached only after the controls reflect the current selection, so from here on
+			// only user picks reach the handlers.
 			cbSelTiles.SelectedIndexChanged += new EventHandler(this.CbSelTilesSelectedIndexChanged);
+			UDZLevel.ValueChanged += new EventHandler(this.UDZLevelValueChanged);
+			cbHued.SelectedIndexChanged += new EventHandler(this.CbHuedSelectedIndexChanged);
 		}
 
 		private void UDZLevelValueChanged(object sender, EventArgs e)
@@ -843,6 +854,7 @@ namespace Ultima
 				}
 				m_Designer.Invalidate();
 			}
+			hf.Dispose();
 		}
 
 		private void CbHuedSelectedIndexChanged(object sender, EventArgs e)

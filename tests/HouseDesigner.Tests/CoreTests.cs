@@ -115,11 +115,24 @@ namespace Ultima.Tests
 			Assert.Equal("18 Tiles", Status("sbpTiles"));
 			Assert.True(Forms.Get<CommandBar>(core, "toolBar").Items[2].IsEnabled);
 
+			// Selecting, and showing a selection from a piece of another height and hue flag,
+			// changes no piece.
+			designer.m_Design.Save(Path.GetTempFileName());
 			designer.TileCursor = Toolbox.m_SelectTile;
 			Click(designer, 1, 2, 28);
 			HouseComponent top = (HouseComponent)designer.SelectedHC.Cast<HouseComponent>().Single();
 			Assert.True(top.Selected);
 			Assert.Equal(28, top.Z);
+			Assert.False(designer.m_Design.isModified);
+			HouseComponent bottom = (HouseComponent)designer.m_Design.Components[1][2][2][0];
+			bottom.Hued = true;
+			designer.SelectedHC.Insert(0, bottom);
+			Toolbox.UpdateProperties();
+			Assert.Equal(new[] { 27, 28 }, designer.m_Design.Components[1][2][2].Cast<HouseComponent>().Select(c => c.Z));
+			Assert.False(top.Hued);
+			Assert.False(designer.m_Design.isModified);
+			designer.SelectedHC.Remove(bottom);
+			Toolbox.UpdateProperties();
 			Assert.Equal("6", Forms.Get<TextBox>(Toolbox, "TBID").Text);
 			Assert.Equal("1, 2", Forms.Get<TextBox>(Toolbox, "TBPos").Text);
 			Assert.Equal(2, Forms.Get<ComboBox>(Toolbox, "cbSelTiles").Items.Count);
@@ -249,6 +262,20 @@ namespace Ultima.Tests
 			Assert.Equal(DockStyle.Right, next.m_ToolBox.Dock);
 			Assert.Equal(Color.Red.ToArgb(), ((ToolBox)next.m_ToolBox).TileSetColor.ToArgb());
 			next.Dispose();
+
+			// Autosave every 0 minutes, as a file may say, is off.
+			core.Dispose();
+			using (BinaryWriter bin = new BinaryWriter(File.Create("config.cfg")))
+			{
+				bin.Write("[");
+				bin.Write(0);
+				bin.Write(0);
+				bin.Write(0);
+			}
+			core = new Core();
+			core.Show();
+			NewDesign(1, 1, false);
+			Assert.False(Forms.Get<System.Timers.Timer>(core, "TIAutoSave").Enabled);
 		}
 
 		[Fact]
@@ -278,6 +305,22 @@ namespace Ultima.Tests
 			string path = Path.GetTempFileName();
 			designer.RenderPng(path);
 			Assert.Equal(Art.GetStatic(0x0495).GetPixel(22, 22).ToArgb(), new Bitmap(path).GetPixel(22, 22).ToArgb());
+		}
+
+		[Fact]
+		public void ASetChosenWhileAnotherIsLaidOutReplacesIt()
+		{
+			NewDesign(1, 1, false);
+			TreeView tree = Forms.Get<TreeView>(Toolbox, "treeView");
+			PictureBox thumbnails = Forms.Get<PictureBox>(Toolbox, "picTileSet");
+			TileSet floors = (TileSet)tree.Nodes[1].Tag, doors = (TileSet)tree.Nodes[2].Tag;
+			Toolbox.SetTileSet(floors, true);
+			Control old = thumbnails.Controls[0];
+
+			Toolbox.BeginInvoke(new MethodInvoker(() => Toolbox.SetTileSet(doors, true)));
+			Toolbox.SetTileSet(floors, true);
+			Assert.True(old.IsDisposed);
+			Assert.Equal(doors.Entries.Cast<object>(), thumbnails.Controls.Cast<Control>().Select(c => c.Tag));
 		}
 
 		[Fact]
