@@ -150,10 +150,12 @@ namespace Ultima
 				{
 					ColorMatrix matrix = new ColorMatrix();
 					matrix.Matrix33 = 0.6f;
-					ImageAttributes attributes = new ImageAttributes();
-					attributes.SetColorMatrix(matrix);
-					Rectangle box = GetBox(m_Cell.X, m_Cell.Y, m_CurrentZ, m_TileCursor.Image);
-					g.DrawImage(m_TileCursor.Image, box, 0, 0, box.Width, box.Height, GraphicsUnit.Pixel, attributes);
+					using (ImageAttributes attributes = new ImageAttributes())
+					{
+						attributes.SetColorMatrix(matrix);
+						Rectangle box = GetBox(m_Cell.X, m_Cell.Y, m_CurrentZ, m_TileCursor.Image);
+						g.DrawImage(m_TileCursor.Image, box, 0, 0, box.Width, box.Height, GraphicsUnit.Pixel, attributes);
+					}
 				}
 			}
 		}
@@ -188,6 +190,8 @@ namespace Ultima
 		public void GenerateBackGround(TileSetEntry entry)
 		{
 			BackgroundTile = entry;
+			if (m_Background != null)
+				m_Background.Dispose();
 			m_Background = new Bitmap(44, 44, PixelFormat.Format32bppArgb);
 			using (Graphics g = Graphics.FromImage(m_Background))
 			{
@@ -199,23 +203,25 @@ namespace Ultima
 		}
 
 		/// <summary>
-		/// The whole design, every level, drawn as in the view.
+		/// Saves the whole design, every level, drawn as in the view, in the given format.
 		/// </summary>
-		private Bitmap Render()
+		private void Render(string path, ImageFormat format)
 		{
-			Bitmap bmp = new Bitmap(CanvasSize.Width, CanvasSize.Height);
-			using (Graphics g = Graphics.FromImage(bmp))
+			using (Bitmap bmp = new Bitmap(CanvasSize.Width, CanvasSize.Height))
 			{
-				DrawBackground(g, new Rectangle(Point.Empty, CanvasSize));
-				DrawDesign(g, m_Design.Levels - 2, false);
+				using (Graphics g = Graphics.FromImage(bmp))
+				{
+					DrawBackground(g, new Rectangle(Point.Empty, CanvasSize));
+					DrawDesign(g, m_Design.Levels - 2, false);
+				}
+				bmp.Save(path, format);
 			}
-			return bmp;
 		}
 
-		public void RenderPng(string path) { Render().Save(path, ImageFormat.Png); }
-		public void RenderJpeg(string path) { Render().Save(path, ImageFormat.Jpeg); }
-		public void RenderGif(string path) { Render().Save(path, ImageFormat.Gif); }
-		public void RenderBitmap(string path) { Render().Save(path, ImageFormat.Bmp); }
+		public void RenderPng(string path) { Render(path, ImageFormat.Png); }
+		public void RenderJpeg(string path) { Render(path, ImageFormat.Jpeg); }
+		public void RenderGif(string path) { Render(path, ImageFormat.Gif); }
+		public void RenderBitmap(string path) { Render(path, ImageFormat.Bmp); }
 
 		#endregion
 
