@@ -6,9 +6,9 @@ namespace Ultima
 {
     public class HuePickerForm : Form
     {
-        private Label label;
-        private Button button2;
-        private Button button;
+        private Label lbHueName;
+        private Button btCancel;
+        private Button btOK;
         private PictureBox pbHues;
         private PictureBox pbSelected;
         private PictureBox m_SelBox;
@@ -41,9 +41,9 @@ namespace Ultima
         {
             this.pbSelected = new System.Windows.Forms.PictureBox();
             this.pbHues = new System.Windows.Forms.PictureBox();
-            this.button = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
-            this.label = new System.Windows.Forms.Label();
+            this.btOK = new System.Windows.Forms.Button();
+            this.btCancel = new System.Windows.Forms.Button();
+            this.lbHueName = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // pbSelected
@@ -67,31 +67,31 @@ namespace Ultima
             this.pbHues.Click += new System.EventHandler(this.PbHuesClick);
             this.pbHues.MouseMove += new System.Windows.Forms.MouseEventHandler(this.PbHuesMouseMove);
             // 
-            // button
+            // btOK
             // 
-            this.button.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.button.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button.Location = new System.Drawing.Point(296, 320);
-            this.button.Name = "button";
-            this.button.TabIndex = 2;
-            this.button.Text = "OK";
+            this.btOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.btOK.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btOK.Location = new System.Drawing.Point(296, 320);
+            this.btOK.Name = "btOK";
+            this.btOK.TabIndex = 2;
+            this.btOK.Text = "OK";
             // 
-            // button2
+            // btCancel
             // 
-            this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.button2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button2.Location = new System.Drawing.Point(384, 320);
-            this.button2.Name = "button2";
-            this.button2.TabIndex = 3;
-            this.button2.Text = "Cancel";
+            this.btCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCancel.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btCancel.Location = new System.Drawing.Point(384, 320);
+            this.btCancel.Name = "btCancel";
+            this.btCancel.TabIndex = 3;
+            this.btCancel.Text = "Cancel";
             // 
-            // label
+            // lbHueName
             // 
-            this.label.Location = new System.Drawing.Point(144, 324);
-            this.label.Name = "label";
-            this.label.Size = new System.Drawing.Size(144, 16);
-            this.label.TabIndex = 4;
-            this.label.Text = "Hue name";
+            this.lbHueName.Location = new System.Drawing.Point(144, 324);
+            this.lbHueName.Name = "lbHueName";
+            this.lbHueName.Size = new System.Drawing.Size(144, 16);
+            this.lbHueName.TabIndex = 4;
+            this.lbHueName.Text = "Hue name";
             // 
             // HuePickerForm
             // 
@@ -101,9 +101,9 @@ namespace Ultima
             this.AutoScale = false;
             this.ClientSize = new System.Drawing.Size(466, 360);
             this.ControlBox = false;
-            this.Controls.Add(this.label);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button);
+            this.Controls.Add(this.lbHueName);
+            this.Controls.Add(this.btCancel);
+            this.Controls.Add(this.btOK);
             this.Controls.Add(this.pbSelected);
             this.Controls.Add(this.pbHues);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
@@ -160,7 +160,7 @@ namespace Ultima
             m_SelBox.SetBounds(x - 1, y - 1, 11, 6);
             // GetHueIndex gives one less than the swatch's index, so adding one selects it.
             m_SelHue = Hues.List[this.GetHueIndex() + 1];
-            label.Text = m_SelHue.Name;
+            lbHueName.Text = m_SelHue.Name;
 
             this.DrawPreview();
         }
@@ -181,8 +181,8 @@ namespace Ultima
                 return -1;
 
             // Rows per column; must match the wrap in LoadHues for the index to line up.
-            int wheight = pbHues.Height / 5;
-            return ((m_SelBox.Bounds.X + 10) / 10 * wheight) + ((m_SelBox.Bounds.Y - 4) / 5);
+            int rowsPerColumn = pbHues.Height / 5;
+            return ((m_SelBox.Bounds.X + 10) / 10 * rowsPerColumn) + ((m_SelBox.Bounds.Y - 4) / 5);
         }
 
         private void DrawPreview()

@@ -9,10 +9,10 @@ namespace Ultima
     public class MultiForm : Form
     {
         private PictureBox pbPreview;
-        private Button button2;
+        private Button btCancel;
         private Label lbTiles;
         private Panel panel;
-        private Button button;
+        private Button btImport;
         private ListBox MultiList;
         private CheckBox cbFoundation;
         private Splitter splitter;
@@ -35,10 +35,10 @@ namespace Ultima
             this.splitter = new System.Windows.Forms.Splitter();
             this.cbFoundation = new System.Windows.Forms.CheckBox();
             this.MultiList = new System.Windows.Forms.ListBox();
-            this.button = new System.Windows.Forms.Button();
+            this.btImport = new System.Windows.Forms.Button();
             this.panel = new System.Windows.Forms.Panel();
             this.lbTiles = new System.Windows.Forms.Label();
-            this.button2 = new System.Windows.Forms.Button();
+            this.btCancel = new System.Windows.Forms.Button();
             this.pbPreview = new System.Windows.Forms.PictureBox();
             this.panel.SuspendLayout();
             this.SuspendLayout();
@@ -71,15 +71,15 @@ namespace Ultima
             this.MultiList.TabIndex = 0;
             this.MultiList.SelectedIndexChanged += new System.EventHandler(this.MultiListSelectedIndexChanged);
             // 
-            // button
+            // btImport
             // 
-            this.button.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.button.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.button.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button.Location = new System.Drawing.Point(432, 496);
-            this.button.Name = "button";
-            this.button.TabIndex = 1;
-            this.button.Text = "Import";
+            this.btImport.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btImport.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.btImport.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btImport.Location = new System.Drawing.Point(432, 496);
+            this.btImport.Name = "btImport";
+            this.btImport.TabIndex = 1;
+            this.btImport.Text = "Import";
             // 
             // panel
             // 
@@ -103,15 +103,15 @@ namespace Ultima
             this.lbTiles.Size = new System.Drawing.Size(256, 16);
             this.lbTiles.TabIndex = 3;
             // 
-            // button2
+            // btCancel
             // 
-            this.button2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.button2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button2.Location = new System.Drawing.Point(520, 496);
-            this.button2.Name = "button2";
-            this.button2.TabIndex = 2;
-            this.button2.Text = "Cancel";
+            this.btCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCancel.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btCancel.Location = new System.Drawing.Point(520, 496);
+            this.btCancel.Name = "btCancel";
+            this.btCancel.TabIndex = 2;
+            this.btCancel.Text = "Cancel";
             // 
             // pbPreview
             // 
@@ -130,8 +130,8 @@ namespace Ultima
             this.ClientSize = new System.Drawing.Size(608, 526);
             this.Controls.Add(this.cbFoundation);
             this.Controls.Add(this.lbTiles);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button);
+            this.Controls.Add(this.btCancel);
+            this.Controls.Add(this.btImport);
             this.Controls.Add(this.panel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
             this.MinimizeBox = false;

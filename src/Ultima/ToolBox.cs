@@ -23,7 +23,7 @@ namespace Ultima
 		private Rage.Library.ComboBoxEx cbSelTiles;
 		private System.Windows.Forms.PictureBox PBProp;
 		private System.Windows.Forms.NumericUpDown UDZLevel;
-		private System.Windows.Forms.Button button;
+		private System.Windows.Forms.Button btHue;
 		private System.Windows.Forms.ToolTip toolTip;
 		private System.Windows.Forms.PictureBox picTileSet;
 		private System.Windows.Forms.TextBox TBID;
@@ -183,7 +183,7 @@ namespace Ultima
 			this.TBID = new System.Windows.Forms.TextBox();
 			this.picTileSet = new System.Windows.Forms.PictureBox();
 			this.toolTip = new System.Windows.Forms.ToolTip(this.components);
-			this.button = new System.Windows.Forms.Button();
+			this.btHue = new System.Windows.Forms.Button();
 			this.UDZLevel = new System.Windows.Forms.NumericUpDown();
 			this.PBProp = new System.Windows.Forms.PictureBox();
 			this.cbSelTiles = new Rage.Library.ComboBoxEx();
@@ -285,7 +285,7 @@ namespace Ultima
 			// 
 			// panel5
 			// 
-			this.panel5.Controls.Add(this.button);
+			this.panel5.Controls.Add(this.btHue);
 			this.panel5.Controls.Add(this.cbHued);
 			this.panel5.Controls.Add(this.UDZLevel);
 			this.panel5.Controls.Add(this.TBPos);
@@ -396,15 +396,15 @@ namespace Ultima
 			this.picTileSet.TabIndex = 5;
 			this.picTileSet.TabStop = false;
 			// 
-			// button
+			// btHue
 			// 
-			this.button.Dock = System.Windows.Forms.DockStyle.Top;
-			this.button.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-			this.button.Location = new System.Drawing.Point(1, 82);
-			this.button.Name = "button";
-			this.button.Size = new System.Drawing.Size(115, 19);
-			this.button.TabIndex = 4;
-			this.button.Click += new System.EventHandler(this.ButtonClick);
+			this.btHue.Dock = System.Windows.Forms.DockStyle.Top;
+			this.btHue.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+			this.btHue.Location = new System.Drawing.Point(1, 82);
+			this.btHue.Name = "btHue";
+			this.btHue.Size = new System.Drawing.Size(115, 19);
+			this.btHue.TabIndex = 4;
+			this.btHue.Click += new System.EventHandler(this.BtHueClick);
 			// 
 			// UDZLevel
 			// 
@@ -719,7 +719,7 @@ namespace Ultima
 			cbSelTiles.Items.Clear();
 			SelIL.Images.Clear();
 
-			button.Enabled = (list.Count>0);
+			btHue.Enabled = (list.Count>0);
 			cbHued.Enabled = (list.Count>0);
 
 			if (list.Count > 0)
@@ -759,8 +759,8 @@ namespace Ultima
 				
 				// A hue of -1 or less means "no hue": the button becomes transparent and its text
 				// is cleared. Otherwise the hue's colour at index 23 is shown.
-				button.BackColor = (pc.Hue > -1) ? Hues.List[ pc.Hue ].GetColor( 23 ) : Color.Transparent;
-				button.Text = (pc.Hue > -1) ? String.Format( "{0}", pc.Hue ) : "";
+				btHue.BackColor = (pc.Hue > -1) ? Hues.List[ pc.Hue ].GetColor( 23 ) : Color.Transparent;
+				btHue.Text = (pc.Hue > -1) ? String.Format( "{0}", pc.Hue ) : "";
 
 				cbHued.SelectedIndex = (pc.Hued) ? 0 : 1;
 
@@ -785,7 +785,7 @@ namespace Ultima
 			}
 			else
 			{
-				button.BackColor = Color.Transparent;
+				btHue.BackColor = Color.Transparent;
                 PBProp.Image = null;
 
 				TBID.Text = "0";
@@ -831,7 +831,7 @@ namespace Ultima
 				SetTileSet(m_ActiveTileSet, true);
 		}
 
-		private void ButtonClick(object sender, EventArgs e)
+		private void BtHueClick(object sender, EventArgs e)
 		{
 			HuePickerForm hf = new HuePickerForm();
 			hf.LoadHues();
@@ -847,8 +847,8 @@ namespace Ultima
 						((HouseComponent)list[i]).Hue = hf.SelectedHue.Index;
 						// Shows the chosen hue's colour at index 27, while UpdateProperties uses
 						// index 23, so the swatch can differ after a refresh.
-						button.BackColor = hf.SelectedHue.GetColor( 27 );
-						button.Text =  String.Format( "{0}", hf.SelectedHue.Index );
+						btHue.BackColor = hf.SelectedHue.GetColor( 27 );
+						btHue.Text =  String.Format( "{0}", hf.SelectedHue.Index );
 
 					}
 				}

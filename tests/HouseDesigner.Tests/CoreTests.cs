@@ -147,7 +147,7 @@ namespace Ultima.Tests
 				Forms.Call(h, "PbHuesClick", null, EventArgs.Empty);
 				h.DialogResult = DialogResult.OK;
 			});
-			Forms.Call(Toolbox, "ButtonClick", null, EventArgs.Empty);
+			Forms.Call(Toolbox, "BtHueClick", null, EventArgs.Empty);
 			Assert.Equal(61, top.Hue);
 
 			designer.TileCursor = Toolbox.m_DestroyTile;

@@ -54,7 +54,7 @@ namespace Ultima.Tests
 				Forms.Call(form, "PbHuesMouseMove", hues, new MouseEventArgs(MouseButtons.None, 0, c[0], c[1], 0));
 				Forms.Call(form, "PbHuesClick", hues, System.EventArgs.Empty);
 				Assert.Equal(c[2], form.SelectedHue.Index);
-				Assert.Equal(form.SelectedHue.Name, Forms.Get<Label>(form, "label").Text);
+				Assert.Equal(form.SelectedHue.Name, Forms.Get<Label>(form, "lbHueName").Text);
 			}
 		}
 
