@@ -267,8 +267,8 @@ namespace Ultima
 			// designMenu index 6 is the Properties button: Level, Draw Virtual Floor, separator,
 			// Clear, Rebuild Foundation, separator, Properties. The same item objects are shared
 			// with the context menu, so enabling or disabling them affects both.
-			DesignerContextMenu.Items.Add(((CommandBarItem)(designMenu.Items[6])));
-			DesignerContextMenu.Items.Add(((CommandBarItem)(backGroundMenu)));
+			DesignerContextMenu.Items.Add(designMenu.Items[6]);
+			DesignerContextMenu.Items.Add(backGroundMenu);
 
 			commandBarManager.CommandBars.Add( menuBar );
 			commandBarManager.CommandBars.Add( toolBar );
@@ -406,9 +406,6 @@ namespace Ultima
 
 			if (result == DialogResult.OK)
 			{
-				string  Name		= newdesigner.DesignName;
-				int     Width		= newdesigner.DesignWidth;
-				int		Height		= newdesigner.DesignHeight;
 				bool	HasFoundation = newdesigner.HasFoundation;
 				bool	BuildF;
 
@@ -424,7 +421,7 @@ namespace Ultima
 
 				CreateToolBox(false);
 
-				HouseDesigner Designer = new HouseDesigner( new HouseDesign(Name, Width, Height, BuildF, HasFoundation, 5), this, (ToolBox)m_ToolBox);
+				HouseDesigner Designer = new HouseDesigner( new HouseDesign(newdesigner.DesignName, newdesigner.DesignWidth, newdesigner.DesignHeight, BuildF, HasFoundation, 5), this, (ToolBox)m_ToolBox);
 				Designer.Show();
 
 				// This reads the design back from ActiveMdiChild, which assumes Show() just made
@@ -455,9 +452,7 @@ namespace Ultima
 
 			if (result == DialogResult.OK && openDialog.FileName != "")
 			{
-				string File = openDialog.FileName;
-
-				HouseDesign Design = new HouseDesign(File);
+				HouseDesign Design = new HouseDesign(openDialog.FileName);
 
 				CreateToolBox(false);
 
@@ -545,7 +540,6 @@ namespace Ultima
 		private void Import_Click(object sender, System.EventArgs e)
 		{
 			int Index = (int)((CommandBarButton)sender).Tag;
-			string File;
 			HouseDesign Design;
 			switch(Index)
 			{
@@ -597,9 +591,7 @@ namespace Ultima
 
 						Design = ActiveDesigner.m_Design;
 
-						File = openDialog.FileName;
-
-						Design.LoadMultiText(File);
+						Design.LoadMultiText(openDialog.FileName);
 
 						ActiveDesigner.Text = Design.Name;
 
@@ -762,9 +754,7 @@ namespace Ultima
 			else
 			{
 
-				int CountTiles = Design.CountTiles;
-
-				sbpTiles.Text				= CountTiles.ToString()+" Tiles";
+				sbpTiles.Text				= Design.CountTiles.ToString()+" Tiles";
 				sbpSize.Text				= string.Format("{0} x {1}", Design.UserWidth, Design.UserHeight);
 
 				((CommandBarCheckBox)(levelMenu.Items[0])).IsChecked = ActiveDesigner.Level == 0;
@@ -937,8 +927,8 @@ namespace Ultima
 			if(m_ToolBox != null)
 			{
 				((ToolBox)m_ToolBox).TileSetColor		= cd.TileSetColor;
-				((ToolBox)m_ToolBox).Dock			= IntToDockStyle(dock);
-				((ToolBox)m_ToolBox).Refresh();
+				m_ToolBox.Dock			= IntToDockStyle(dock);
+				m_ToolBox.Refresh();
 			}
 
 			// config.cfg is a relative path, so it resolves against the current working directory.
@@ -969,7 +959,7 @@ namespace Ultima
 					m_ServerPrefix = bin.ReadString();
 					m_Autosave = bin.ReadInt32();
 					((ToolBox)m_ToolBox).TileSetColor	= Color.FromArgb(bin.ReadInt32());
-					((ToolBox)m_ToolBox).Dock			= IntToDockStyle(bin.ReadInt32());
+					m_ToolBox.Dock			= IntToDockStyle(bin.ReadInt32());
 				}
 					
 			}

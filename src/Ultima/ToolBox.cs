@@ -132,8 +132,8 @@ namespace Ultima
 			toolBar.Items.AddButton(il.Images[5],"Select",new EventHandler(select_Click));
 			toolBar.Items.AddButton(il.Images[0],"Destroy",new EventHandler(destroy_Click));
 			toolBar.Items.AddSeparator();
-			((CommandBarButton)toolBar.Items.AddButton(il.Images[1],"Z Value down",new EventHandler(ChangeZ_Click))).Tag=0;
-			((CommandBarButton)toolBar.Items.AddButton(il.Images[2],"Z Value up",new EventHandler(ChangeZ_Click))).Tag=1;
+			toolBar.Items.AddButton(il.Images[1],"Z Value down",new EventHandler(ChangeZ_Click)).Tag=0;
+			toolBar.Items.AddButton(il.Images[2],"Z Value up",new EventHandler(ChangeZ_Click)).Tag=1;
 			toolBar.Items.AddSeparator();
 			// Items 6 and 1 of the owner's design menu are shared into the toolbar, so this
 			// depends on that menu's order.
