@@ -250,7 +250,7 @@ namespace Ultima
 					RGBBackMenuAddColor( Color.Red, "Red");
 					RGBBackMenuAddColor( Color.Yellow, "Yellow");
 					RGBBackMenu.Items.AddSeparator();
-					RGBBackMenu.Items.AddButton ( "Costume...", new EventHandler(CostumeColor_Click));
+					RGBBackMenu.Items.AddButton ( "Costume...", new EventHandler(CustomColor_Click));
 				tileBackGroundMenu = backGroundMenu.Items.AddMenu( "Tile" );
 
 			designMenu.Items.AddSeparator();
@@ -861,7 +861,7 @@ namespace Ultima
 			ActiveDesigner.Invalidate();
 		}
 
-		private void CostumeColor_Click(object sender, EventArgs e)
+		private void CustomColor_Click(object sender, EventArgs e)
 		{
 			if (cd.ShowDialog() == DialogResult.OK)
 			{
